@@ -1,0 +1,61 @@
+using System;
+using System.Data.Entity;
+using System.Data.SqlClient;
+using System.Linq;
+using PSIGDatos;
+using UtilesPasaje6A7Conexion;
+
+namespace UtilesPasaje6A7AltaEmpresa
+{
+    public static class UtilesModificacionesBDEmpresa
+    {
+        /// <summary>
+        /// Creates three views over the distinct puntero values. If any create fails, it drops all
+        /// three and creates them again.
+        /// </summary>
+        public static void CrearVistas(PsigEntities pContextoEmpresa)
+        {
+            var command =
+                "Create view ptr_saldos_por_mes as select distinct puntero from tabcab";
+
+            var command2 =
+                "Create view ptr_tabmestk_saldos_por_mes as select distinct puntero from tabmestk_tabcab ";
+
+            var command3 =
+                "Create view ptr_stock_por_mes as select distinct puntero from stock_por_mes ";
+
+            try
+            {
+                pContextoEmpresa.Database.ExecuteSqlCommand(command);
+                pContextoEmpresa.Database.ExecuteSqlCommand(command2);
+                pContextoEmpresa.Database.ExecuteSqlCommand(command3);
+            }
+            catch (Exception)
+            {
+                // Every drop must succeed. If one view was never created, its drop fails and the
+                // error is rethrown without recreating anything.
+                try
+                {
+                    //Puede ser que la vista exista porque este datos viejos o lo que fuera
+                    var dropView = "Drop view ptr_saldos_por_mes";
+                    var dropView2 = "Drop view ptr_tabmestk_saldos_por_mes";
+                    var dropView3 = "Drop view ptr_stock_por_mes";
+
+                    pContextoEmpresa.Database.ExecuteSqlCommand(dropView);
+                    pContextoEmpresa.Database.ExecuteSqlCommand(dropView2);
+                    pContextoEmpresa.Database.ExecuteSqlCommand(dropView3);
+                }
+                catch (Exception exception)
+                {
+                    throw exception;
+                }
+
+                // These run outside any try block, so a second failure goes straight to the caller
+                // and may leave only some of the views created.
+                pContextoEmpresa.Database.ExecuteSqlCommand(command);
+                pContextoEmpresa.Database.ExecuteSqlCommand(command2);
+                pContextoEmpresa.Database.ExecuteSqlCommand(command3);
+            }
+        }
+    }
+}
