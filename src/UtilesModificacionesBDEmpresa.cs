@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
@@ -56,6 +57,17 @@ namespace UtilesPasaje6A7AltaEmpresa
                 pContextoEmpresa.Database.ExecuteSqlCommand(command2);
                 pContextoEmpresa.Database.ExecuteSqlCommand(command3);
             }
+        }
+
+        /// <summary>
+        /// A parameter of the context's own provider, for the values of new SQL.
+        /// </summary>
+        internal static DbParameter Parametro(PsigEntities pContextoEmpresa, string pNombre, object pValor)
+        {
+            var parametro = pContextoEmpresa.Database.Connection.CreateCommand().CreateParameter();
+            parametro.ParameterName = pNombre;
+            parametro.Value = pValor;
+            return parametro;
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Data.Common;
 using System.Data.Entity;
 using System.Linq;
 using System.Windows.Forms;
-using UtilesGenerales.Cadenas;
 
 namespace UtilesPasaje6A7AltaEmpresa
 {
