@@ -1,0 +1,52 @@
+using System;
+using PSIGDatos;
+using Xunit;
+
+namespace UtilesPasaje6A7AltaEmpresa.Tests
+{
+    public class UtilesAltaEmpresaMySQLTests
+    {
+        /// <summary>
+        /// The upgrade's SQL reads information_schema across every database of the server, so this
+        /// is the one MySQL database that the tests upgrade.
+        /// </summary>
+        [Fact]
+        public void LaActualizacionDejaTstampDatoAuxLineasEspejadasYVistasYSePuedeRepetir()
+        {
+            var nombre = BasesDePrueba.NuevaMySql("empresa_mysql.sql");
+            Func<string, object> valor = sql => BasesDePrueba.EjecutarMySql(nombre, sql);
+            valor("INSERT INTO paramdoc (tipodoc, multlineas) VALUES ('FAC', 'N')");
+            valor("INSERT INTO facturas_linea (fecha, tipodoc, numero, posicion, cantidad) VALUES ('2024-03-15', 'FAC', 9, 1, 3)");
+
+            UtilesAltaEmpresaFactory.GetUtilesAltaEmpresa("MySQL",
+                new PsigEntities(BasesDePrueba.ConexionMySql(nombre))).ModificacionesBDEmpresa();
+
+            Assert.NotNull(valor("SELECT tstamp FROM facturas_linea"));
+            Assert.Equal(0L, valor("SELECT count(*) FROM information_schema.columns WHERE table_schema = DATABASE() " +
+                                   "AND table_name = 'dblink_version' AND column_name = 'tstamp'"));
+            Assert.Equal(3m, valor("SELECT cantidad FROM lineas_facturas WHERE numero = 9 AND linea = 1"));
+
+            valor("INSERT INTO facturas_cabezal (fecha, tipodoc, numero, tdatoaux1, fdatoaux1, sdatoaux1, tdatoaux2, sdatoaux2, fdatoaux2) " +
+                  "VALUES ('2024-03-15', 'FAC', 5, 'F', '2024-03-15', 'x', 'S', 'abc', '2024-01-01')");
+            Assert.Equal("202403152020202020202020", valor("SELECT hex(datoaux1) FROM facturas_cabezal"));
+            Assert.Equal("616263202020202020202020", valor("SELECT hex(datoaux2) FROM facturas_cabezal"));
+            Assert.Equal(1L, valor("SELECT count(*) FROM facturas_cabezal WHERE fdatoaux2 IS NULL"));
+            Assert.Equal("2024-03-15|FAC|5", valor("SELECT facturas_cabezal_clave1 FROM facturas_cabezal"));
+
+            valor("INSERT INTO facturas_linea (fecha, tipodoc, numero, posicion, cantidad, versionpsig) VALUES ('2024-03-15', 'FAC', 1, 1, 2.5, '6')");
+            Assert.Equal(2.5m, valor("SELECT cantidad FROM lineas_facturas WHERE numero = 1 AND linea = 1"));
+            valor("INSERT INTO lineas_facturas (fecha, tipodoc, numero, linea, cantidad, versionpsig) VALUES ('2024-03-15', 'FAC', 2, 1, 4, '7')");
+            Assert.Equal(4m, valor("SELECT cantidad FROM facturas_linea WHERE numero = 2 AND posicion = 1"));
+            valor("DELETE FROM facturas_linea WHERE numero = 1");
+            Assert.Equal(0L, valor("SELECT count(*) FROM lineas_facturas WHERE numero = 1"));
+
+            Assert.Equal(0L, valor("SELECT count(*) FROM ptr_saldos_por_mes"));
+            Assert.Equal(0L, valor("SELECT count(*) FROM ptr_tabmestk_saldos_por_mes"));
+            Assert.Equal(0L, valor("SELECT count(*) FROM ptr_stock_por_mes"));
+
+            UtilesAltaEmpresaFactory.GetUtilesAltaEmpresa("MySQL",
+                new PsigEntities(BasesDePrueba.ConexionMySql(nombre))).ModificacionesBDEmpresa();
+            Assert.Equal(1L, valor("SELECT count(*) FROM lineas_facturas WHERE numero = 9"));
+        }
+    }
+}
