@@ -2,7 +2,7 @@
 -- upgrade (UtilesAltaEmpresaMySQL, CrearVistas) and GetCodigoEmpresa name, and the
 -- facturas_cabezal_clave1..7 functions that its facturas_cabezal triggers call, each joining its
 -- arguments into one key. Run it on an empty database.
-CREATE TABLE dblink_version (dbl_fila int AUTO_INCREMENT PRIMARY KEY, codigo char(20));
+CREATE TABLE dblink_version (dbl_fila int AUTO_INCREMENT PRIMARY KEY, codigo varchar(20));
 INSERT INTO dblink_version (codigo) VALUES ('psig6std');
 
 CREATE TABLE paramdoc (dbl_fila int AUTO_INCREMENT PRIMARY KEY, tipodoc char(6), multlineas char(1));

@@ -3,7 +3,7 @@
 -- upgrade's SQL makes owners. Run it as a superuser on an empty database.
 DO $$ BEGIN CREATE ROLE psig; EXCEPTION WHEN duplicate_object THEN NULL; END $$;
 
-CREATE TABLE dblink_version (dbl_fila serial PRIMARY KEY, codigo character(20));
+CREATE TABLE dblink_version (dbl_fila serial PRIMARY KEY, codigo varchar(20));
 INSERT INTO dblink_version (codigo) VALUES ('psig6std');
 
 CREATE TABLE paramdoc (dbl_fila serial PRIMARY KEY, tipodoc character(6), multlineas character(1));
