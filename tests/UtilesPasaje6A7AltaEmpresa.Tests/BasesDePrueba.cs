@@ -19,8 +19,6 @@ namespace UtilesPasaje6A7AltaEmpresa.Tests
         public static readonly string PuertoMy = Environment.GetEnvironmentVariable("MY_PORT") ?? "53306";
         public static readonly string ClaveMy = Environment.GetEnvironmentVariable("MY_CLAVE") ?? "psig";
 
-        private static int mNumero;
-
         public static string Script(string pNombre)
         {
             var dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -37,7 +35,7 @@ namespace UtilesPasaje6A7AltaEmpresa.Tests
         /// </summary>
         public static string NuevaPostgres(string pScript)
         {
-            var nombre = "prueba_" + Environment.TickCount % 100000 + "_" + mNumero++;
+            var nombre = "prueba_" + Guid.NewGuid().ToString("N");
             EjecutarPostgres("postgres", "CREATE DATABASE " + nombre);
             EjecutarPostgres(nombre, Script(pScript));
             return nombre;
@@ -65,7 +63,7 @@ namespace UtilesPasaje6A7AltaEmpresa.Tests
         /// </summary>
         public static string NuevaMySql(string pScript)
         {
-            var nombre = "prueba_" + Environment.TickCount % 100000 + "_" + mNumero++;
+            var nombre = "prueba_" + Guid.NewGuid().ToString("N");
             EjecutarMySql("mysql", "CREATE DATABASE " + nombre);
             EjecutarMySql(nombre, Script(pScript));
             return nombre;
