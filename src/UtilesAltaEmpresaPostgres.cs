@@ -292,6 +292,15 @@ and NOT EXISTS (SELECT 1 from INFORMATION_SCHEMA.COLUMNS ic2 where ic.TABLE_NAME
 -- Paso 2 el Insert en lineas_facturas
 
 
+INSERT INTO lineas_facturas
+        (fecha,tipodoc,numero,codlinea,articulo,servicio,rubro,numerorbro,extension1,
+        extension2,extension3,extension4,unidad,decimales,conver,cantidad,cantidadini,
+        precio,preciocomp,dtolinea,dtolincomp1,dtolincomp2,dtolincomp3,des,tdatos,
+        partida,vtopartida,refepartida,monefob,saldoimpor,saldomnimpor,saldotrimpor,
+        enlacontvto,enlaconttipoc,enlacontsaldo,comamorfisc,comamorcont,comrevalcont,
+        vidautilfisc,vidautilcont,fechaincorp,comrevalfisc,valororigmn,valororigme,
+        enlafactfecha,familia,iva,bromatolog,impuesto3,aplicadtog,comilin,fechaentrega,
+        masdatos,linea )
 select f.fecha,f.tipodoc,f.numero,f.codlinea,f.articulo,f.servicio,f.rubro,f.numerorbro,f.extension1,
         f.extension2,f.extension3,f.extension4,f.unidad,f.decimales,f.conver,f.cantidad,f.cantidadini,
         f.precio,f.preciocomp,f.dtolinea,f.dtolincomp1,f.dtolincomp2,f.dtolincomp3,f.des,f.tdatos,
@@ -640,7 +649,7 @@ END;
 $BODY$
   LANGUAGE plpgsql VOLATILE
   COST 100;
-ALTER FUNCTION afterupdate_facturas_linea()
+ALTER FUNCTION afterupdate_lineas_facturas()
   OWNER TO postgres;
 
 

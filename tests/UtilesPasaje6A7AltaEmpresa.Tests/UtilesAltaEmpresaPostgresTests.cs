@@ -11,12 +11,15 @@ namespace UtilesPasaje6A7AltaEmpresa.Tests
         {
             var nombre = BasesDePrueba.NuevaPostgres("empresa_postgres.sql");
             BasesDePrueba.EjecutarPostgres(nombre, "INSERT INTO tabcab (puntero) VALUES (7)");
+            BasesDePrueba.EjecutarPostgres(nombre, "INSERT INTO paramdoc (tipodoc, multlineas) VALUES ('FAC', 'N')");
+            BasesDePrueba.EjecutarPostgres(nombre, "INSERT INTO facturas_linea (fecha, tipodoc, numero, posicion, cantidad) VALUES ('2024-03-15', 'FAC', 9, 2, 3)");
 
             UtilesAltaEmpresaFactory.GetUtilesAltaEmpresa("PostgreSQL",
                 new PsigEntities(BasesDePrueba.ConexionPostgres(nombre))).ModificacionesBDEmpresa();
 
             Func<string, object> valor = sql => BasesDePrueba.EjecutarPostgres(nombre, sql);
             Assert.NotNull(valor("SELECT tstamp FROM tabcab"));
+            Assert.Equal(3m, valor("SELECT cantidad FROM lineas_facturas WHERE numero = 9 AND linea = 2"));
             Assert.Equal(0L, valor("SELECT count(*) FROM information_schema.columns WHERE table_name = 'dblink_version' AND column_name = 'tstamp'"));
 
             valor("INSERT INTO facturas_cabezal (tdatoaux1, fdatoaux1, sdatoaux1, tdatoaux2, sdatoaux2, fdatoaux2) " +
@@ -29,7 +32,6 @@ namespace UtilesPasaje6A7AltaEmpresa.Tests
             Assert.Equal(1L, valor("SELECT count(*) FROM information_schema.columns WHERE table_name = 'lineas_facturas' AND column_name = 'versionpsig'"));
             Assert.Equal(1L, valor("SELECT count(*) FROM information_schema.columns WHERE table_name = 'lineas_facturas' AND column_name = 'cantidad'"));
 
-            valor("INSERT INTO paramdoc (tipodoc, multlineas) VALUES ('FAC', 'N')");
             valor("INSERT INTO facturas_linea (fecha, tipodoc, numero, posicion, cantidad, versionpsig) VALUES ('2024-03-15', 'FAC', 1, 1, 2.5, '6')");
             Assert.Equal(2.5m, valor("SELECT cantidad FROM lineas_facturas WHERE numero = 1 AND linea = 1"));
             valor("INSERT INTO lineas_facturas (fecha, tipodoc, numero, linea, cantidad, versionpsig) VALUES ('2024-03-15', 'FAC', 2, 1, 4, '7')");
