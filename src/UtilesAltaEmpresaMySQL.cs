@@ -131,6 +131,7 @@ set NEW.sdatoaux1 = case when new.tdatoaux1 =  'F' then  SPACE(12) else new.sdat
 set NEW.sdatoaux2 = case when new.tdatoaux2 =  'F' then  SPACE(12) else new.sdatoaux2 end;
 set NEW.sdatoaux3 = case when new.tdatoaux3 =  'F' then  SPACE(12) else new.sdatoaux3 end;
 set NEW.sdatoaux4 = case when new.tdatoaux4 =  'F' then  SPACE(12) else new.sdatoaux4 end;
+set NEW.sdatoaux5 = case when new.tdatoaux5 =  'F' then  SPACE(12) else new.sdatoaux5 end;
 set NEW.sdatoaux6 = case when new.tdatoaux6 =  'F' then  SPACE(12) else new.sdatoaux6 end;
 set NEW.sdatoaux7 = case when new.tdatoaux7 =  'F' then  SPACE(12) else new.sdatoaux7 end;
 set NEW.sdatoaux8 = case when new.tdatoaux8 =  'F' then  SPACE(12) else new.sdatoaux8 end;
@@ -173,6 +174,7 @@ set NEW.fdatoaux1 = case when new.tdatoaux1 <>  'F' then  NULL else new.fdatoaux
 set NEW.fdatoaux2 = case when new.tdatoaux2 <>  'F' then  NULL else new.fdatoaux2 end;
 set NEW.fdatoaux3 = case when new.tdatoaux3 <>  'F' then  NULL else new.fdatoaux3 end;
 set NEW.fdatoaux4 = case when new.tdatoaux4 <>  'F' then  NULL else new.fdatoaux4 end;
+set NEW.fdatoaux5 = case when new.tdatoaux5 <>  'F' then  NULL else new.fdatoaux5 end;
 set NEW.fdatoaux6 = case when new.tdatoaux6 <>  'F' then  NULL else new.fdatoaux6 end;
 set NEW.fdatoaux7 = case when new.tdatoaux7 <>  'F' then  NULL else new.fdatoaux7 end;
 set NEW.fdatoaux8 = case when new.tdatoaux8 <>  'F' then  NULL else new.fdatoaux8 end;
@@ -182,6 +184,7 @@ set NEW.sdatoaux1 = case when new.tdatoaux1 =  'F' then  SPACE(12) else new.sdat
 set NEW.sdatoaux2 = case when new.tdatoaux2 =  'F' then  SPACE(12) else new.sdatoaux2 end;
 set NEW.sdatoaux3 = case when new.tdatoaux3 =  'F' then  SPACE(12) else new.sdatoaux3 end;
 set NEW.sdatoaux4 = case when new.tdatoaux4 =  'F' then  SPACE(12) else new.sdatoaux4 end;
+set NEW.sdatoaux5 = case when new.tdatoaux5 =  'F' then  SPACE(12) else new.sdatoaux5 end;
 set NEW.sdatoaux6 = case when new.tdatoaux6 =  'F' then  SPACE(12) else new.sdatoaux6 end;
 set NEW.sdatoaux7 = case when new.tdatoaux7 =  'F' then  SPACE(12) else new.sdatoaux7 end;
 set NEW.sdatoaux8 = case when new.tdatoaux8 =  'F' then  SPACE(12) else new.sdatoaux8 end;
@@ -210,7 +213,7 @@ end
 @"select  CONCAT('ALTER TABLE ',TABLE_NAME,' ADD tstamp timestamp(5) NOT NULL DEFAULT CURRENT_TIMESTAMP(5) ON UPDATE CURRENT_TIMESTAMP(5);') 
  from information_schema.columns where table_schema = 'NOMBRE_BASE_DE_DATOS' and  
  COLUMN_NAME ='dbl_fila' and   TABLE_NAME not like 'dblink_%' 
-and TABLE_NAME NOT IN (SELECT TABLE_NAME from INFORMATION_SCHEMA.COLUMNS where COLUMN_NAME = 'tstamp')
+and TABLE_NAME NOT IN (SELECT TABLE_NAME from INFORMATION_SCHEMA.COLUMNS where TABLE_SCHEMA = 'NOMBRE_BASE_DE_DATOS' and COLUMN_NAME = 'tstamp')
 order by table_name,ordinal_position";
             #region BASE_DE_DATOS
             // The schema name is spliced into a quoted literal, so it goes through EscaparLiteral
@@ -270,7 +273,7 @@ END
 )
 from INFORMATION_SCHEMA.COLUMNS ic where ic.TABLE_SCHEMA = 'NOMBRE_BASE_DE_DATOS' and ic.TABLE_NAME='facturas_linea'
 and ic.COLUMN_NAME not in ('posicion', 'facturas_linea_clave')
-and ic.COLUMN_NAME NOT IN (SELECT ic2.COLUMN_NAME from INFORMATION_SCHEMA.COLUMNS ic2 where ic2.TABLE_NAME = 'lineas_facturas')
+and ic.COLUMN_NAME NOT IN (SELECT ic2.COLUMN_NAME from INFORMATION_SCHEMA.COLUMNS ic2 where ic2.TABLE_SCHEMA = 'NOMBRE_BASE_DE_DATOS' and ic2.TABLE_NAME = 'lineas_facturas')
 
 ";
 

@@ -7,12 +7,14 @@ namespace UtilesPasaje6A7AltaEmpresa.Tests
     public class UtilesAltaEmpresaMySQLTests
     {
         /// <summary>
-        /// The upgrade's SQL reads information_schema across every database of the server, so this
-        /// is the one MySQL database that the tests upgrade.
+        /// Another company database on the same server is upgraded first, so the upgrade must
+        /// look only at its own database's information_schema rows.
         /// </summary>
         [Fact]
         public void LaActualizacionDejaTstampDatoAuxLineasEspejadasYVistasYSePuedeRepetir()
         {
+            UtilesAltaEmpresaFactory.GetUtilesAltaEmpresa("MySQL", new PsigEntities(
+                BasesDePrueba.ConexionMySql(BasesDePrueba.NuevaMySql("empresa_mysql.sql")))).ModificacionesBDEmpresa();
             var nombre = BasesDePrueba.NuevaMySql("empresa_mysql.sql");
             Func<string, object> valor = sql => BasesDePrueba.EjecutarMySql(nombre, sql);
             valor("INSERT INTO paramdoc (tipodoc, multlineas) VALUES ('FAC', 'N')");
@@ -26,11 +28,13 @@ namespace UtilesPasaje6A7AltaEmpresa.Tests
                                    "AND table_name = 'dblink_version' AND column_name = 'tstamp'"));
             Assert.Equal(3m, valor("SELECT cantidad FROM lineas_facturas WHERE numero = 9 AND linea = 1"));
 
-            valor("INSERT INTO facturas_cabezal (fecha, tipodoc, numero, tdatoaux1, fdatoaux1, sdatoaux1, tdatoaux2, sdatoaux2, fdatoaux2) " +
-                  "VALUES ('2024-03-15', 'FAC', 5, 'F', '2024-03-15', 'x', 'S', 'abc', '2024-01-01')");
+            valor("INSERT INTO facturas_cabezal (fecha, tipodoc, numero, tdatoaux1, fdatoaux1, sdatoaux1, tdatoaux2, sdatoaux2, fdatoaux2, tdatoaux5, fdatoaux5) " +
+                  "VALUES ('2024-03-15', 'FAC', 5, 'F', '2024-03-15', 'x', 'S', 'abc', '2024-01-01', 'S', '2024-01-01')");
             Assert.Equal("202403152020202020202020", valor("SELECT hex(datoaux1) FROM facturas_cabezal"));
             Assert.Equal("616263202020202020202020", valor("SELECT hex(datoaux2) FROM facturas_cabezal"));
-            Assert.Equal(1L, valor("SELECT count(*) FROM facturas_cabezal WHERE fdatoaux2 IS NULL"));
+            Assert.Equal(1L, valor("SELECT count(*) FROM facturas_cabezal WHERE fdatoaux2 IS NULL AND fdatoaux5 IS NULL"));
+            valor("UPDATE facturas_cabezal SET tdatoaux5 = 'F', sdatoaux5 = 'abc', fdatoaux5 = '2024-03-15'");
+            Assert.Equal(1L, valor("SELECT count(*) FROM facturas_cabezal WHERE sdatoaux5 = ''"));
             Assert.Equal("2024-03-15|FAC|5", valor("SELECT facturas_cabezal_clave1 FROM facturas_cabezal"));
 
             valor("INSERT INTO facturas_linea (fecha, tipodoc, numero, posicion, cantidad, versionpsig) VALUES ('2024-03-15', 'FAC', 1, 1, 2.5, '6')");
