@@ -51,9 +51,8 @@ namespace UtilesPasaje6A7AltaEmpresa
             // type, NULL included, encodes sdatoaux as text under the BIN2 collation, so the bytes
             // come from that collation's code page and not from the database default. LEN ignores
             // trailing spaces, and the padding brings the text back to 12 characters: 'ABC' gives
-            // LEN 3, @resto 9 and 12 bytes. At @resto 1 no space is added, and storing the 11
-            // bytes in the binary(12) variable right-pads them with a zero byte instead. A NULL
-            // sdatoaux, or a NULL fdatoaux on the 'F' path, returns NULL.
+            // LEN 3, @resto 9 and 12 bytes. A NULL sdatoaux, or a NULL fdatoaux on the 'F' path,
+            // returns NULL.
             String sentenciaCreate =
             @"
 create function[dbo].[datoaux] (@tdatoaux char (1) , @sdatoaux char (12) , @fdatoaux date ) 
@@ -81,7 +80,7 @@ declare @dia as  integer;
 	else 
 		begin
         set @resto = 12 - LEN(@sdatoaux);
-        set @resultado = cast(((rtrim(@sdatoaux) + case when @resto > 1 then  space(@resto)  else '' end) collate Latin1_General_100_BIN2) as varbinary(12) );
+        set @resultado = cast(((rtrim(@sdatoaux) + case when @resto > 0 then  space(@resto)  else '' end) collate Latin1_General_100_BIN2) as varbinary(12) );
 	end 
 	return(@resultado);
 end;";
@@ -326,7 +325,7 @@ select
  rtrim(@antes) + TABLE_NAME + ' on '+ TABLE_NAME + rtrim(@medio) + ' ' + TABLE_NAME + rtrim(@despues) 
  from INFORMATION_SCHEMA.COLUMNS where COLUMN_NAME = 'dbl_fila' and TABLE_NAME  not like 'seven_%' and TABLE_NAME not like 'dblink_%'  and 
  TABLE_NAME not in ( 'facturas_cabezal' , 'facturas_linea','lineas_facturas'  ) 
- and TABLE_NAME NOT IN (SELECT TABLE_NAME from INFORMATION_SCHEMA.COLUMNS where COLUMN_NAME = 'tstamp')
+ and OBJECT_ID('dbo.modify_' + TABLE_NAME, 'TR') IS NULL
 
  OPEN cursor_crear_trigger  
   
@@ -340,7 +339,8 @@ EXECUTE sp_executesql @sentencia2
 FETCH NEXT FROM cursor_crear_trigger   
 INTO @sentencia2       
 END 
-CLOSE cursor_crear_trigger";
+CLOSE cursor_crear_trigger
+DEALLOCATE cursor_crear_trigger";
 
             mContextoEmpresa.Database.ExecuteSqlCommand(query);
         }
@@ -878,7 +878,9 @@ CREATE TRIGGER [dbo].[afterupdate_facturas_linea]
 
 			end 
 			CLOSE G
+			DEALLOCATE G
 			CLOSE H
+			DEALLOCATE H
 			END 
 			ELSE BEGIN
 			   update facturas_linea set tstamp = SYSDATETIME()  Where  dbl_fila in (select dbl_fila from deleted );
@@ -1268,7 +1270,9 @@ CREATE TRIGGER [dbo].[afterinsert_lineas_facturas]
 
 	end 
 		CLOSE D
+		DEALLOCATE D
 		CLOSE F
+		DEALLOCATE F
 		END 
 		ELSE BEGIN
 		 update lineas_facturas set tstamp = SYSDATETIME()  Where  dbl_fila in (select dbl_fila from deleted );
