@@ -29,14 +29,6 @@ namespace UtilesPasaje6A7AltaEmpresa
 
         private void TimeStamp()
         {
-            String Funcion = "CREATE OR REPLACE FUNCTION setea_tstamp() RETURNS TRIGGER AS $setea_tstamp$ \r\n" +
-            "   DECLARE                                        \r\n"+
-            "   BEGIN                                          \r\n"+
-            "   NEW.tstamp := 'now' ;                       \r\n"+
-            "   RETURN NEW;                                    \r\n"+
-            "   END;                                           \r\n"+
-            "$setea_tstamp$ LANGUAGE plpgsql;        ";
-            mContextoEmpresa.Database.ExecuteSqlCommand(Funcion);
             // Picks every table with a column whose name starts with DBL_FILA, leaving out tables
             // whose names start with DBLINK_.
             string sqlComm = "SELECT TNAME FROM COL WHERE CNAME LIKE 'DBL_FILA%%' AND TNAME NOT LIKE 'DBLINK_%'";
@@ -44,9 +36,10 @@ namespace UtilesPasaje6A7AltaEmpresa
             foreach (var nom in mContextoEmpresa.Database.SqlQuery<String>(sqlComm).ToList())
             {
                 // The DEFAULT lets NOT NULL succeed on tables that already hold rows.
-                mContextoEmpresa.Database.ExecuteSqlCommand("ALTER TABLE "+ nom+" ADD TSTAMP TIMESTAMP(5) DEFAULT LOCALTIMESTAMP NOT NULL  ;");
+                mContextoEmpresa.Database.ExecuteSqlCommand("ALTER TABLE "+ nom+" ADD TSTAMP TIMESTAMP(5) DEFAULT LOCALTIMESTAMP NOT NULL");
                 // Needs a sequence named S plus the table name.
-                mContextoEmpresa.Database.ExecuteSqlCommand("CREATE or REPLACE TRIGGER BI_" + nom + " before insert on " + nom + " for each row begin :NEW.DBL_FILA:=S" + nom + ".NEXTVAL; :NEW.TSTAMP:=LOCALTIMESTAMP; END; / create or replace TRIGGER BI_" + nom + " before update on " + nom + " for each row begin :NEW.TSTAMP:=LOCALTIMESTAMP; END; /");
+                mContextoEmpresa.Database.ExecuteSqlCommand("CREATE or REPLACE TRIGGER BI_" + nom + " before insert on " + nom + " for each row begin :NEW.DBL_FILA:=S" + nom + ".NEXTVAL; :NEW.TSTAMP:=LOCALTIMESTAMP; END;");
+                mContextoEmpresa.Database.ExecuteSqlCommand("create or replace TRIGGER BU_" + nom + " before update on " + nom + " for each row begin :NEW.TSTAMP:=LOCALTIMESTAMP; END;");
             }
         }
 

@@ -56,7 +56,7 @@ END;";
         /// <summary>
         /// Each slot's datoaux is computed first; then an 'F' slot keeps only its date, with the
         /// text blanked to 12 spaces, and any other slot keeps only its text. The trigger names are
-        /// the MySQL class's, since TimeStamp gives every table its own BI_ trigger.
+        /// the MySQL class's, since TimeStamp gives every table its own BI_ and BU_ triggers.
         /// </summary>
         private void CrearTriggerDatoAux()
         {
