@@ -228,17 +228,18 @@ $setea_tstamp$ LANGUAGE plpgsql;        ";
         private void AgregarColumnasLineasFacturas()
         {
             // Builds one ALTER TABLE statement for each facturas_linea column that lineas_facturas
-            // lacks, reusing the column's type and default. Only integer, bytea, character,
-            // numeric and date are mapped. posicion is skipped because lineas_facturas holds that
-            // value in linea. Columns already present are filtered out, so a rerun adds nothing
-            // twice.
+            // lacks, reusing the column's type and default. integer, bytea, character, numeric
+            // and date are mapped; any other type keeps its length, if it has one. posicion is
+            // skipped because lineas_facturas holds that value in linea. Columns already present
+            // are filtered out, so a rerun adds nothing twice.
             string lcSentencia = @"SELECT  'ALTER TABLE lineas_facturas ADD ' || ic.COLUMN_NAME || ' ' || ic.DATA_TYPE  
 || CASE ic.DATA_TYPE
-when 'integer' then ' ' || COALESCE(ic.COLUMN_DEFAULT, 'NULL')
-when 'bytea' then ' ' || COALESCE(ic.COLUMN_DEFAULT, 'NULL')
-when 'character' then '(' || CAST(ic.CHARACTER_MAXIMUM_LENGTH as varchar)  || ') ' || COALESCE(ic.COLUMN_DEFAULT, 'NULL')
-when 'numeric' then '(' || CAST(ic.NUMERIC_PRECISION as varchar) || ',' || CAST(ic.NUMERIC_SCALE as varchar)  || ') ' || COALESCE(ic.COLUMN_DEFAULT, 'NULL')
-when 'date' then ' ' || COALESCE(ic.COLUMN_DEFAULT, 'NULL')
+when 'integer' then ' ' || COALESCE('DEFAULT ' || ic.COLUMN_DEFAULT, 'NULL')
+when 'bytea' then ' ' || COALESCE('DEFAULT ' || ic.COLUMN_DEFAULT, 'NULL')
+when 'character' then '(' || CAST(ic.CHARACTER_MAXIMUM_LENGTH as varchar)  || ') ' || COALESCE('DEFAULT ' || ic.COLUMN_DEFAULT, 'NULL')
+when 'numeric' then '(' || CAST(ic.NUMERIC_PRECISION as varchar) || ',' || CAST(ic.NUMERIC_SCALE as varchar)  || ') ' || COALESCE('DEFAULT ' || ic.COLUMN_DEFAULT, 'NULL')
+when 'date' then ' ' || COALESCE('DEFAULT ' || ic.COLUMN_DEFAULT, 'NULL')
+else COALESCE('(' || CAST(ic.CHARACTER_MAXIMUM_LENGTH as varchar) || ')', '') || ' ' || COALESCE('DEFAULT ' || ic.COLUMN_DEFAULT, 'NULL')
 END
 from INFORMATION_SCHEMA.COLUMNS ic where ic.TABLE_NAME='facturas_linea'
 and ic.COLUMN_NAME not in ('posicion')

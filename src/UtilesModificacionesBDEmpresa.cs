@@ -33,8 +33,8 @@ namespace UtilesPasaje6A7AltaEmpresa
             }
             catch (Exception)
             {
-                // Every drop must succeed. If one view was never created, its drop fails and the
-                // error is rethrown without recreating anything.
+                // A view that was never created can't be dropped: that drop's failure is let pass,
+                // so the views are made again and any real error comes from the creates below.
                 try
                 {
                     //Puede ser que la vista exista porque este datos viejos o lo que fuera
@@ -42,9 +42,9 @@ namespace UtilesPasaje6A7AltaEmpresa
                     var dropView2 = "Drop view ptr_tabmestk_saldos_por_mes";
                     var dropView3 = "Drop view ptr_stock_por_mes";
 
-                    pContextoEmpresa.Database.ExecuteSqlCommand(dropView);
-                    pContextoEmpresa.Database.ExecuteSqlCommand(dropView2);
-                    pContextoEmpresa.Database.ExecuteSqlCommand(dropView3);
+                    BorrarVista(pContextoEmpresa, dropView);
+                    BorrarVista(pContextoEmpresa, dropView2);
+                    BorrarVista(pContextoEmpresa, dropView3);
                 }
                 catch (Exception exception)
                 {
@@ -56,6 +56,18 @@ namespace UtilesPasaje6A7AltaEmpresa
                 pContextoEmpresa.Database.ExecuteSqlCommand(command);
                 pContextoEmpresa.Database.ExecuteSqlCommand(command2);
                 pContextoEmpresa.Database.ExecuteSqlCommand(command3);
+            }
+        }
+
+        private static void BorrarVista(PsigEntities pContextoEmpresa, string pDropView)
+        {
+            try
+            {
+                pContextoEmpresa.Database.ExecuteSqlCommand(pDropView);
+            }
+            catch (Exception)
+            {
+                // La vista no existia
             }
         }
 

@@ -13,6 +13,8 @@ namespace UtilesPasaje6A7AltaEmpresa.Tests
             BasesDePrueba.EjecutarPostgres(nombre, "INSERT INTO tabcab (puntero) VALUES (7)");
             BasesDePrueba.EjecutarPostgres(nombre, "INSERT INTO paramdoc (tipodoc, multlineas) VALUES ('FAC', 'N')");
             BasesDePrueba.EjecutarPostgres(nombre, "INSERT INTO facturas_linea (fecha, tipodoc, numero, posicion, cantidad) VALUES ('2024-03-15', 'FAC', 9, 2, 3)");
+            BasesDePrueba.EjecutarPostgres(nombre, "ALTER TABLE facturas_linea ALTER cantidad SET DEFAULT 0, ADD observacion varchar(30), ADD alta timestamp");
+            BasesDePrueba.EjecutarPostgres(nombre, "CREATE VIEW ptr_saldos_por_mes AS SELECT 0 AS puntero");
 
             UtilesAltaEmpresaFactory.GetUtilesAltaEmpresa("PostgreSQL",
                 new PsigEntities(BasesDePrueba.ConexionPostgres(nombre))).ModificacionesBDEmpresa();
@@ -30,7 +32,8 @@ namespace UtilesPasaje6A7AltaEmpresa.Tests
             Assert.Equal(true, valor("SELECT fdatoaux2 IS NULL FROM facturas_cabezal"));
 
             Assert.Equal(1L, valor("SELECT count(*) FROM information_schema.columns WHERE table_name = 'lineas_facturas' AND column_name = 'versionpsig'"));
-            Assert.Equal(1L, valor("SELECT count(*) FROM information_schema.columns WHERE table_name = 'lineas_facturas' AND column_name = 'cantidad'"));
+            Assert.Equal("0", valor("SELECT column_default FROM information_schema.columns WHERE table_name = 'lineas_facturas' AND column_name = 'cantidad'"));
+            Assert.Equal(2L, valor("SELECT count(*) FROM information_schema.columns WHERE table_name = 'lineas_facturas' AND column_name IN ('observacion', 'alta')"));
 
             valor("INSERT INTO facturas_linea (fecha, tipodoc, numero, posicion, cantidad, versionpsig) VALUES ('2024-03-15', 'FAC', 1, 1, 2.5, '6')");
             Assert.Equal(2.5m, valor("SELECT cantidad FROM lineas_facturas WHERE numero = 1 AND linea = 1"));
