@@ -141,9 +141,10 @@ end
 -- $$
 -- delimiter ;
 ";
-            // In a BEFORE INSERT trigger the new row's dbl_fila has not been assigned yet. The
-            // table's next AUTO_INCREMENT value is read from information_schema and used in its
-            // place, so the clave functions get the id the row is expected to receive.
+            // In a BEFORE INSERT trigger the new row's dbl_fila has not been assigned yet, and
+            // information_schema's AUTO_INCREMENT runs ahead of it in a multi-row insert. So a row
+            // that brings no dbl_fila gets the higher of MAX(dbl_fila) + 1 and that AUTO_INCREMENT
+            // here, and the clave functions get the id the row really receives.
             String query2 =
             @"drop trigger IF EXISTS facturas_cabezal_ins;
  
@@ -151,8 +152,8 @@ end
 create trigger facturas_cabezal_ins
 BEFORE INSERT ON facturas_cabezal 
 for each row begin  
-SET @dbl_fila = 0;
-SELECT auto_increment into @dbl_fila from information_schema.TABLES where  TABLE_NAME = 'facturas_cabezal' and TABLE_SCHEMA in(select database());
+SELECT COALESCE(NULLIF(NEW.dbl_fila, 0), GREATEST(COALESCE(MAX(dbl_fila), 0) + 1, (SELECT auto_increment from information_schema.TABLES where  TABLE_NAME = 'facturas_cabezal' and TABLE_SCHEMA in(select database())))) into @dbl_fila from facturas_cabezal;
+SET NEW.dbl_fila = @dbl_fila;
 SET NEW.facturas_cabezal_clave1 = facturas_cabezal_clave1(NEW.fecha,NEW.tipodoc,NEW.numero);
 SET NEW.facturas_cabezal_clave2 = facturas_cabezal_clave2(NEW.tipodoc,NEW.numero,@dbl_fila);
 SET NEW.facturas_cabezal_clave3 = facturas_cabezal_clave3(NEW.fechaasto,NEW.lote,NEW.asiento,@dbl_fila);
@@ -264,11 +265,12 @@ order by table_name,ordinal_position";
             String query =
 @"SELECT  CONCAT('ALTER TABLE lineas_facturas ADD ' , ic.COLUMN_NAME , ' ' , ic.DATA_TYPE,
 CASE 
-when ic.DATA_TYPE = 'int' then CONCAT(' ' , COALESCE(ic.COLUMN_DEFAULT, 'NULL'))
-when ic.DATA_TYPE = 'blob' then CONCAT(' ', COALESCE(ic.COLUMN_DEFAULT, 'NULL'))
-when ic.DATA_TYPE = 'char' then CONCAT('(' , ic.CHARACTER_MAXIMUM_LENGTH , ') ' , COALESCE(ic.COLUMN_DEFAULT, 'NULL'))
-when ic.DATA_TYPE = 'decimal' then CONCAT('(' , ic.NUMERIC_PRECISION , ',' , ic.NUMERIC_SCALE , ') ' , COALESCE(ic.COLUMN_DEFAULT, 'NULL'))
-when ic.DATA_TYPE = 'date' then CONCAT(' ' , COALESCE(ic.COLUMN_DEFAULT, 'NULL'))
+when ic.DATA_TYPE = 'int' then CONCAT(' ' , COALESCE(CONCAT('DEFAULT ', ic.COLUMN_DEFAULT), 'NULL'))
+when ic.DATA_TYPE = 'blob' then CONCAT(' ', COALESCE(CONCAT('DEFAULT ', ic.COLUMN_DEFAULT), 'NULL'))
+when ic.DATA_TYPE = 'char' then CONCAT('(' , ic.CHARACTER_MAXIMUM_LENGTH , ') ' , COALESCE(CONCAT('DEFAULT ', ic.COLUMN_DEFAULT), 'NULL'))
+when ic.DATA_TYPE = 'decimal' then CONCAT('(' , ic.NUMERIC_PRECISION , ',' , ic.NUMERIC_SCALE , ') ' , COALESCE(CONCAT('DEFAULT ', ic.COLUMN_DEFAULT), 'NULL'))
+when ic.DATA_TYPE = 'date' then CONCAT(' ' , COALESCE(CONCAT('DEFAULT ', ic.COLUMN_DEFAULT), 'NULL'))
+else CONCAT(SUBSTRING(ic.COLUMN_TYPE, LENGTH(ic.DATA_TYPE) + 1), ' ', COALESCE(CONCAT('DEFAULT ', ic.COLUMN_DEFAULT), 'NULL'))
 END
 )
 from INFORMATION_SCHEMA.COLUMNS ic where ic.TABLE_SCHEMA = 'NOMBRE_BASE_DE_DATOS' and ic.TABLE_NAME='facturas_linea'

@@ -19,6 +19,7 @@ namespace UtilesPasaje6A7AltaEmpresa.Tests
             Func<string, object> valor = sql => BasesDePrueba.EjecutarMySql(nombre, sql);
             valor("INSERT INTO paramdoc (tipodoc, multlineas) VALUES ('FAC', 'N')");
             valor("INSERT INTO facturas_linea (fecha, tipodoc, numero, posicion, cantidad) VALUES ('2024-03-15', 'FAC', 9, 1, 3)");
+            valor("ALTER TABLE facturas_linea ALTER cantidad SET DEFAULT 0, ADD observacion varchar(30), ADD alta datetime");
 
             UtilesAltaEmpresaFactory.GetUtilesAltaEmpresa("MySQL",
                 new PsigEntities(BasesDePrueba.ConexionMySql(nombre))).ModificacionesBDEmpresa();
@@ -27,6 +28,10 @@ namespace UtilesPasaje6A7AltaEmpresa.Tests
             Assert.Equal(0L, valor("SELECT count(*) FROM information_schema.columns WHERE table_schema = DATABASE() " +
                                    "AND table_name = 'dblink_version' AND column_name = 'tstamp'"));
             Assert.Equal(3m, valor("SELECT cantidad FROM lineas_facturas WHERE numero = 9 AND linea = 1"));
+            Assert.Equal("0.00000", valor("SELECT column_default FROM information_schema.columns WHERE table_schema = DATABASE() " +
+                                          "AND table_name = 'lineas_facturas' AND column_name = 'cantidad'"));
+            Assert.Equal("varchar(30)", valor("SELECT column_type FROM information_schema.columns WHERE table_schema = DATABASE() " +
+                                              "AND table_name = 'lineas_facturas' AND column_name = 'observacion'"));
 
             valor("INSERT INTO facturas_cabezal (fecha, tipodoc, numero, tdatoaux1, fdatoaux1, sdatoaux1, tdatoaux2, sdatoaux2, fdatoaux2, tdatoaux5, fdatoaux5) " +
                   "VALUES ('2024-03-15', 'FAC', 5, 'F', '2024-03-15', 'x', 'S', 'abc', '2024-01-01', 'S', '2024-01-01')");
@@ -36,6 +41,8 @@ namespace UtilesPasaje6A7AltaEmpresa.Tests
             valor("UPDATE facturas_cabezal SET tdatoaux5 = 'F', sdatoaux5 = 'abc', fdatoaux5 = '2024-03-15'");
             Assert.Equal(1L, valor("SELECT count(*) FROM facturas_cabezal WHERE sdatoaux5 = ''"));
             Assert.Equal("2024-03-15|FAC|5", valor("SELECT facturas_cabezal_clave1 FROM facturas_cabezal"));
+            valor("INSERT INTO facturas_cabezal (tipodoc, numero) VALUES ('FAC', 6), ('FAC', 7), ('FAC', 8)");
+            Assert.Equal(0L, valor("SELECT count(*) FROM facturas_cabezal WHERE facturas_cabezal_clave2 <> CONCAT_WS('|', tipodoc, numero, dbl_fila)"));
 
             valor("INSERT INTO facturas_linea (fecha, tipodoc, numero, posicion, cantidad, versionpsig) VALUES ('2024-03-15', 'FAC', 1, 1, 2.5, '6')");
             Assert.Equal(2.5m, valor("SELECT cantidad FROM lineas_facturas WHERE numero = 1 AND linea = 1"));
