@@ -370,19 +370,21 @@ DEALLOCATE cursor_crear_trigger";
             // This emits one ALTER for each facturas_linea column missing from lineas_facturas.
             // posicion and facturas_linea_clave are left out; posicion is carried in
             // lineas_facturas as linea. For example, cantidad decimal(20,5) with no default gives
-            // "ALTER TABLE lineas_facturas ADD cantidad decimal(20,5) NULL". A data type not
-            // listed in the CASE turns the whole string NULL. Once every column exists, the query
-            // returns no rows and nothing runs.
+            // "ALTER TABLE lineas_facturas ADD cantidad decimal(20,5) NULL", and with default 0
+            // "... decimal(20,5) DEFAULT ((0))". A data type not listed in the CASE keeps its
+            // length, if it has one. Once every column exists, the query returns no rows and
+            // nothing runs.
             String query = @"SELECT  'ALTER TABLE lineas_facturas ADD ' + ic.COLUMN_NAME + ' ' + ic.DATA_TYPE  
 + CASE ic.DATA_TYPE
-when 'int' then ' ' + COALESCE(ic.COLUMN_DEFAULT, 'NULL')
-when 'binary' then '(' + CAST(ic.CHARACTER_MAXIMUM_LENGTH as varchar)  + ') ' + COALESCE(ic.COLUMN_DEFAULT, 'NULL')
-when 'char' then '(' + CAST(ic.CHARACTER_MAXIMUM_LENGTH as varchar)  + ') ' + COALESCE(ic.COLUMN_DEFAULT, 'NULL')
-when 'decimal' then '(' + CAST(ic.NUMERIC_PRECISION as varchar) + ',' + CAST(ic.NUMERIC_SCALE as varchar)  + ') ' + COALESCE(ic.COLUMN_DEFAULT, 'NULL')
-when 'date' then ' ' + COALESCE(ic.COLUMN_DEFAULT, 'NULL')
-when 'datetime2' then ' ' + COALESCE(ic.COLUMN_DEFAULT, 'NULL')
-when 'smallint' then ' ' + COALESCE(ic.COLUMN_DEFAULT, 'NULL')
-when 'varchar' then '(' + CAST(ic.CHARACTER_MAXIMUM_LENGTH as varchar)  + ') ' + COALESCE(ic.COLUMN_DEFAULT, 'NULL')
+when 'int' then ' ' + COALESCE('DEFAULT ' + ic.COLUMN_DEFAULT, 'NULL')
+when 'binary' then '(' + CAST(ic.CHARACTER_MAXIMUM_LENGTH as varchar)  + ') ' + COALESCE('DEFAULT ' + ic.COLUMN_DEFAULT, 'NULL')
+when 'char' then '(' + CAST(ic.CHARACTER_MAXIMUM_LENGTH as varchar)  + ') ' + COALESCE('DEFAULT ' + ic.COLUMN_DEFAULT, 'NULL')
+when 'decimal' then '(' + CAST(ic.NUMERIC_PRECISION as varchar) + ',' + CAST(ic.NUMERIC_SCALE as varchar)  + ') ' + COALESCE('DEFAULT ' + ic.COLUMN_DEFAULT, 'NULL')
+when 'date' then ' ' + COALESCE('DEFAULT ' + ic.COLUMN_DEFAULT, 'NULL')
+when 'datetime2' then ' ' + COALESCE('DEFAULT ' + ic.COLUMN_DEFAULT, 'NULL')
+when 'smallint' then ' ' + COALESCE('DEFAULT ' + ic.COLUMN_DEFAULT, 'NULL')
+when 'varchar' then '(' + CAST(ic.CHARACTER_MAXIMUM_LENGTH as varchar)  + ') ' + COALESCE('DEFAULT ' + ic.COLUMN_DEFAULT, 'NULL')
+else COALESCE('(' + REPLACE(CAST(ic.CHARACTER_MAXIMUM_LENGTH as varchar), '-1', 'max') + ')', '') + ' ' + COALESCE('DEFAULT ' + ic.COLUMN_DEFAULT, 'NULL')
 END
 from INFORMATION_SCHEMA.COLUMNS ic where ic.TABLE_NAME='facturas_linea'
 and ic.COLUMN_NAME not in ('posicion', 'facturas_linea_clave')
