@@ -495,11 +495,13 @@ namespace UtilesPasaje6A7AltaEmpresa
             var retorno = UtilesConexionPasaje6A7.ChequearConexion(conexionEmpresa, pProveedorEmpresa);
             if (retorno.Ret)
             {
-                var context = new PsigEntities(conexionEmpresa);
-                // Only the first row is used. If there are several rows, which one is returned
-                // depends on the database.
-                var cod = context.Database.SqlQuery<string>(command).FirstOrDefault();
-                return cod;
+                using (var context = new PsigEntities(conexionEmpresa))
+                {
+                    // Only the first row is used. If there are several rows, which one is returned
+                    // depends on the database.
+                    var cod = context.Database.SqlQuery<string>(command).FirstOrDefault();
+                    return cod;
+                }
             }
 
             throw new Exception("No pude conectarme a la BD de la Empresa: " + pBaseDeDatosEmpresa + Environment.NewLine
