@@ -195,14 +195,14 @@ CREATE TRIGGER [dbo].[after_update_facturas_cabezal]
 
             // This statement enables the trigger. It has to run after the CREATE, because ALTER
             // TABLE ... ENABLE TRIGGER fails on a trigger that does not exist.
-            String sentenciaAlterDisableTriggerAfterUpdateFacturasCabezal =
+            String sentenciaAlterEnableTriggerAfterUpdateFacturasCabezal =
             @"ALTER TABLE [dbo].[facturas_cabezal] ENABLE TRIGGER [after_update_facturas_cabezal]";
 
             // This does the same slot rewrite as the update trigger but leaves out tstamp, which
             // new rows get from the column default. The leading select returns the inserted
             // dbl_fila values as a result set to the statement that did the insert, for every
             // session, dblink or not.
-            String sentenciaCreateAfterInsertFacturasCabecear =
+            String sentenciaCreateAfterInsertFacturasCabezal =
             @"
 CREATE TRIGGER [dbo].[after_insert_facturas_cabezal]
     ON  [dbo].[facturas_cabezal]
@@ -249,7 +249,7 @@ CREATE TRIGGER [dbo].[after_insert_facturas_cabezal]
     end";
 
             // This enables the insert trigger, so it has to follow that trigger's CREATE.
-            String sentenciaAlterDisableTriggerAfterInsertFacturasCabezal =
+            String sentenciaAlterEnableTriggerAfterInsertFacturasCabezal =
             @"ALTER TABLE [dbo].[facturas_cabezal] ENABLE TRIGGER [after_insert_facturas_cabezal]";
 
 
@@ -273,9 +273,9 @@ CREATE TRIGGER [dbo].[after_insert_facturas_cabezal]
 
             }
             mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaCreateAfterUpdateFacturasCabezal);
-            mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaAlterDisableTriggerAfterUpdateFacturasCabezal);
-            mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaCreateAfterInsertFacturasCabecear);
-            mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaAlterDisableTriggerAfterInsertFacturasCabezal);
+            mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaAlterEnableTriggerAfterUpdateFacturasCabezal);
+            mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaCreateAfterInsertFacturasCabezal);
+            mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaAlterEnableTriggerAfterInsertFacturasCabezal);
 
         }
 
@@ -515,8 +515,8 @@ DROP TABLE lineas_repetidas
         {
             String sentenciaQueryDropAfterDeleteFacturasLinea = @"Drop trigger afterdelete_facturas_linea ";
             String sentenciaQueryDropAfterDeleteLineasFacturas = @"drop trigger afterdelete_lineas_facturas";
-            String sentenciaQueyDropAfterInsertFactutasLinea = @"drop trigger afterinsert_facturas_linea";
-            String sentenciaQueryDropAfterInsertLineasfacturas = @"drop trigger afterinsert_lineas_facturas";
+            String sentenciaQueryDropAfterInsertFacturasLinea = @"drop trigger afterinsert_facturas_linea";
+            String sentenciaQueryDropAfterInsertLineasFacturas = @"drop trigger afterinsert_lineas_facturas";
             String sentenciaQueryDropAfterUpdateFacturasLinea = @"drop trigger afterupdate_facturas_linea";
             String sentenciaQueryDropAfterUpdateLineasFacturas = @"drop trigger afterupdate_lineas_facturas ";
 
@@ -923,7 +923,7 @@ END
 
             // Only '7' rows are copied to facturas_linea, with linea written as posicion. They
             // keep '7', so afterinsert_facturas_linea, which copies only '6' rows, ignores them.
-            String sentenciaQueryCreateAfterInserLineaFacturas =
+            String sentenciaQueryCreateAfterInsertLineasFacturas =
             @"
 CREATE TRIGGER [dbo].[afterinsert_lineas_facturas]
    ON  [dbo].[lineas_facturas]
@@ -983,7 +983,7 @@ CREATE TRIGGER [dbo].[afterinsert_lineas_facturas]
             // the update has no eligible '6' rows. Every mirrored row then carries a versionpsig
             // other than '6', so afterupdate_facturas_linea takes its tstamp-only branch and the
             // change does not bounce back.
-            String sentenciaQueryCreateAfterUpdateLineResFacturas =
+            String sentenciaQueryCreateAfterUpdateLineasFacturas =
             @"
                 CREATE  TRIGGER [dbo].[afterupdate_lineas_facturas]
    ON  [dbo].[lineas_facturas]
@@ -1335,10 +1335,10 @@ ALTER TABLE [dbo].[facturas_linea ] ENABLE TRIGGER [afterupdate_facturas_linea]
             { mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueryDropAfterDeleteLineasFacturas); }
             catch (Exception e) { }
             try
-            { mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueyDropAfterInsertFactutasLinea); }
+            { mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueryDropAfterInsertFacturasLinea); }
             catch (Exception e) { }
             try
-            { mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueryDropAfterInsertLineasfacturas); }
+            { mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueryDropAfterInsertLineasFacturas); }
             catch (Exception e) { }
             try
             { mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueryDropAfterUpdateFacturasLinea); }
@@ -1352,8 +1352,8 @@ ALTER TABLE [dbo].[facturas_linea ] ENABLE TRIGGER [afterupdate_facturas_linea]
             mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueryCreateAfterInsertFacturasLinea);
             mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueryCreateAfterUpdateFacturasLinea);
             mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueryCreateAfterDeleteLineasFacturas);
-            mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueryCreateAfterInserLineaFacturas);
-            mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueryCreateAfterUpdateLineResFacturas);
+            mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueryCreateAfterInsertLineasFacturas);
+            mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaQueryCreateAfterUpdateLineasFacturas);
 
             mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaAlterEnableTriggerAfterUpdateLineasFacturas);
             mContextoEmpresa.Database.ExecuteSqlCommand(sentenciaAlterEnableTriggerAfterInsertLineasFacturas);
