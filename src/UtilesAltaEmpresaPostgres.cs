@@ -101,7 +101,7 @@ ALTER FUNCTION datoaux(char,char,date)
         // t/s/f values. Only afterwards are fdatoaux cleared for non-'F' rows and sdatoaux blanked
         // to 12 spaces for 'F' rows. Swapping these blocks would encode the already-cleared
         // values.
-        const string lcSentecia   =
+        const string lcSentencia  =
             @"CREATE OR REPLACE FUNCTION datoaux_facturas_cabezal()
 RETURNS trigger AS
 $BODY$
@@ -161,7 +161,7 @@ FOR EACH ROW
 EXECUTE PROCEDURE datoaux_facturas_cabezal();
 ";
 
-            mContextoEmpresa.Database.ExecuteSqlCommand(lcSentecia);
+            mContextoEmpresa.Database.ExecuteSqlCommand(lcSentencia);
         }
 
 
