@@ -107,8 +107,7 @@ namespace UtilesPasaje6A7AltaEmpresa
             var buffer = new StringBuilder(25);
             dar_version(buffer);
 
-            var version = buffer.ToString();
-            return version;
+            return buffer.ToString();
         }
 
         private static unsafe string Login_DB(string pIpPuertoBD, string pUsuarioBD, string pClaveBD)
@@ -290,8 +289,7 @@ namespace UtilesPasaje6A7AltaEmpresa
             , string pPsigMotor
             , string pPsigVersionPsig)
         {
-            var DLLs = new List<string>();
-            DLLs = GetListaAtgDblDblinkConRutaCompleta(pPsigCodigoEmpresa, pPsigRutaDLLSCliente, pPsigMotor
+            var DLLs = GetListaAtgDblDblinkConRutaCompleta(pPsigCodigoEmpresa, pPsigRutaDLLSCliente, pPsigMotor
                 , pPsigVersionPsig);
 
             //Hago la misma logica que en Conectar_en_depurado.bat para chequear que estan los Dlls
@@ -499,8 +497,7 @@ namespace UtilesPasaje6A7AltaEmpresa
                 {
                     // Only the first row is used. If there are several rows, which one is returned
                     // depends on the database.
-                    var cod = context.Database.SqlQuery<string>(command).FirstOrDefault();
-                    return cod;
+                    return context.Database.SqlQuery<string>(command).FirstOrDefault();
                 }
             }
 
