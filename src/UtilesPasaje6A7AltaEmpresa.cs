@@ -83,7 +83,7 @@ namespace UtilesPasaje6A7AltaEmpresa
         /// </summary>
         void Triggers()
         {
-            // The SQL keeps lines_facturas (column linea) and facturas_linea (column posicion)
+            // The SQL keeps lineas_facturas (column linea) and facturas_linea (column posicion)
             // mirrored; each direction fires only for rows whose versionpsig marks the side that
             // wrote them ('7' on lineas_facturas, '6' on facturas_linea), so a mirrored row
             // carrying the other value does not fire back and loop.
