@@ -35,21 +35,14 @@ namespace UtilesPasaje6A7AltaEmpresa
             {
                 // A view that was never created can't be dropped: that drop's failure is let pass,
                 // so the views are made again and any real error comes from the creates below.
-                try
-                {
-                    //Puede ser que la vista exista porque este datos viejos o lo que fuera
-                    var dropView = "Drop view ptr_saldos_por_mes";
-                    var dropView2 = "Drop view ptr_tabmestk_saldos_por_mes";
-                    var dropView3 = "Drop view ptr_stock_por_mes";
+                //Puede ser que la vista exista porque este datos viejos o lo que fuera
+                var dropView = "Drop view ptr_saldos_por_mes";
+                var dropView2 = "Drop view ptr_tabmestk_saldos_por_mes";
+                var dropView3 = "Drop view ptr_stock_por_mes";
 
-                    BorrarVista(pContextoEmpresa, dropView);
-                    BorrarVista(pContextoEmpresa, dropView2);
-                    BorrarVista(pContextoEmpresa, dropView3);
-                }
-                catch (Exception exception)
-                {
-                    throw exception;
-                }
+                BorrarVista(pContextoEmpresa, dropView);
+                BorrarVista(pContextoEmpresa, dropView2);
+                BorrarVista(pContextoEmpresa, dropView3);
 
                 // These run outside any try block, so a second failure goes straight to the caller
                 // and may leave only some of the views created.
